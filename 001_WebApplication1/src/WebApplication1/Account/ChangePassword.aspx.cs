@@ -1,0 +1,16 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace WebApplication1.Account
+{
+    public class ChangePassword : System.Web.UI.Page
+    {
+        protected System.Web.UI.WebControls.ChangePassword ChangeUserPassword;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+    }
+}
