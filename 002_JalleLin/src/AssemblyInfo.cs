@@ -1,0 +1,1 @@
+[assembly: System.Web.UI.WebResource("JalleLin.Gantt_AjaxBehavior.js", "text/javascript")]
