@@ -148,7 +148,7 @@ namespace WebApplication1
         private void SaveThisSessionsDataInTheCacheForFasterRetrievelOnPostback()
         {
             StringWriter strWtr = new StringWriter();
-            _appDataset.WriteXml(strWtr, XmlWriteMode.IgnoreSchema);
+            _appDataset.WriteXml(strWtr, XmlWriteMode.DiffGram);
             Session["ganttSessionData"] = strWtr.ToString();
         }
 
