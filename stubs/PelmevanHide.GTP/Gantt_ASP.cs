@@ -129,6 +129,7 @@ namespace PelmevanHide.GTP.WEB
             using (Font font = new Font(FontFamily.GenericSansSerif, 7F))
             {
                 graphics.Clear(Color.Gainsboro);
+                graphics.DrawString(column.Title, font, Brushes.Black, 4, 4);
                 for (int day = 0; day < Days; day++)
                     graphics.DrawString(Gantt.DateScaler.StartTime.AddDays(day).ToString("dd"), font, Brushes.Black, TreeWidth + day * DayWidth, 4);
                 _extender.DateScalerImg = Store(band);
