@@ -52,7 +52,8 @@ namespace PelmevanHide.GTP.WEB
                 Gantt.DateScaler.StartTime = (DateTime)ViewState["StartTime"];
         }
 
-        /// <summary>Takes the behavior's 'Tid:IX:IY': moves that item, or the date scaler for "DS", by the x difference.</summary>
+        /// <summary>Takes the behavior's 'Tid:IX:IY': moves that item, or the date scaler for "DS", by the x difference,
+        /// and raises ClientSideChangesApplied.</summary>
         public void RaisePostBackEvent(string eventArgument)
         {
             string[] parts = eventArgument.Split(':');
@@ -67,12 +68,12 @@ namespace PelmevanHide.GTP.WEB
                         row[layer.NameInDS_Start] = (DateTime)row[layer.NameInDS_Start] + move;
                         row[layer.NameInDS_Stop] = (DateTime)row[layer.NameInDS_Stop] + move;
                     }
+            if (ClientSideChangesApplied != null)
+                ClientSideChangesApplied(this, EventArgs.Empty);
         }
 
         protected override void OnPreRender(EventArgs e)
         {
-            if (Page.IsPostBack && ClientSideChangesApplied != null)
-                ClientSideChangesApplied(this, EventArgs.Empty);
             ViewState["StartTime"] = Gantt.DateScaler.StartTime;
             Gantt.GridProperties.RootNodes_DataSource = Gantt.GridProperties.RootNodes_DataSource;
             Draw();

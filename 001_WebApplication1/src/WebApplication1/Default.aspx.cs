@@ -191,6 +191,7 @@ namespace WebApplication1
         protected void ButtonAddRoot_Click(object sender, EventArgs e)
         {
             _appDataset.Activity.AddActivityRow(Guid.NewGuid(), "Activity", "", Guid.Empty);
+            SaveThisSessionsDataInTheCacheForFasterRetrievelOnPostback();
         }
 
         protected void ButtonAddSub_Click(object sender, EventArgs e)
@@ -203,6 +204,7 @@ namespace WebApplication1
                     "",
                     _appDataset.Activity[0]);
             }
+            SaveThisSessionsDataInTheCacheForFasterRetrievelOnPostback();
         }
 
         protected void ButtonAddWork_Click(object sender, EventArgs e)
@@ -217,6 +219,7 @@ namespace WebApplication1
                     0.9f,
                     firstSubAct);
             }
+            SaveThisSessionsDataInTheCacheForFasterRetrievelOnPostback();
         }
 
         protected void Gantt_ASP1_OnClientSideChangesApplied(object sender, EventArgs e)
@@ -239,6 +242,7 @@ namespace WebApplication1
             //It is assumed that confirmation is shown to user, and AcceptChanges() called to reset 
             //status of the rows to UnChanged
             _appDataset.AcceptChanges();
+            SaveThisSessionsDataInTheCacheForFasterRetrievelOnPostback();
         }
     }
 }
