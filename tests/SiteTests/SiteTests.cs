@@ -101,6 +101,11 @@ public class ImageTests
         Assert.Equal("image/png", browser.Response.Content.Headers.ContentType!.MediaType);
         Assert.False(File.Exists(file));
 
+        string outside = Path.Combine(Directory.CreateTempSubdirectory().FullName, "kept.png"); // outside the temp folder itself
+        File.WriteAllBytes(outside, miss);
+        browser.Get("GTPImg.aspx?filename=" + outside);
+        Assert.True(File.Exists(outside));
+
         Assert.Contains("<table border=1><tr><td>Key</td><td>Value</td></tr>", browser.Get("GTPImg.aspx?log=1"));
     }
 }

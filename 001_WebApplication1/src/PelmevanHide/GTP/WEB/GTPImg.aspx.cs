@@ -42,11 +42,12 @@ namespace PelmevanHide.GTP.WEB
                 {
                     // not in the cache, so fetch the image from file
                     System.Drawing.Image img = null;
-                    if (File.Exists(FileName))
+                    string file = Path.Combine(Path.GetTempPath(), Path.GetFileName(FileName)); // only files in the temp folder
+                    if (File.Exists(file))
                     {
                         // we could put this in the cache, it will help, 
                         // but then I'll have to clean up when it gets expired.
-                        img = System.Drawing.Image.FromFile(FileName);
+                        img = System.Drawing.Image.FromFile(file);
                         try
                         {
                             // write the image out to the client
@@ -56,10 +57,13 @@ namespace PelmevanHide.GTP.WEB
                             img.Save(imageCopy, System.Drawing.Imaging.ImageFormat.Png);
                             imageCopy.WriteTo(Response.OutputStream);
                             img.Dispose();
-                            File.Delete(FileName);
+                            File.Delete(file);
                         }
                         catch (Exception)
                         {
+                            img.Dispose();
+                            Response.Clear(); // no partial image: report the failure
+                            Response.StatusCode = 500;
                         }
                     }
                     else //image not found
@@ -67,8 +71,10 @@ namespace PelmevanHide.GTP.WEB
                         if (Debug)
                             this.Page.Cache.Insert("DEBUG_" + FileName, "Miss", null, System.DateTime.Now.AddMinutes(20), TimeSpan.Zero);
                         img = new Bitmap(300, 50);
-                        Graphics g = Graphics.FromImage(img);
-                        g.DrawString("Cache miss: " + FileName, new System.Drawing.Font("Ariel", 8), new System.Drawing.SolidBrush(System.Drawing.Color.Black), System.Drawing.Rectangle.FromLTRB(0, 0, 300, 50), new StringFormat()); ;
+                        using (Graphics g = Graphics.FromImage(img))
+                        using (System.Drawing.Font font = new System.Drawing.Font("Ariel", 8))
+                        using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.Black))
+                            g.DrawString("Cache miss: " + FileName, font, brush, System.Drawing.Rectangle.FromLTRB(0, 0, 300, 50), new StringFormat()); ;
                         Response.ContentType = "image/png";
                         MemoryStream imageCopy = new System.IO.MemoryStream();
                         img.Save(imageCopy, System.Drawing.Imaging.ImageFormat.Png);
@@ -81,9 +87,11 @@ namespace PelmevanHide.GTP.WEB
             }// end else
         }
 
-        public void ShowLog() // show the cache if requested
+        public void ShowLog() // show the cache if requested, to a browser on this machine alone
         {
-            if(!IsPostBack)
+            if (!Request.IsLocal)
+                Response.StatusCode = 403;
+            else if(!IsPostBack)
             {
                 string Output = "<table border=1><tr><td>Key</td><td>Value</td></tr>";
 
@@ -93,10 +101,10 @@ namespace PelmevanHide.GTP.WEB
                 // iterate, putting the key and value in the HTML table
                 while (CacheEnum.MoveNext())
                 {
-                    Output += "<tr><td>" + CacheEnum.Key + "</td>";
+                    Output += "<tr><td>" + HttpUtility.HtmlEncode(CacheEnum.Key.ToString()) + "</td>";
                     string Value = CacheEnum.Value.ToString();
                     if (Value.Length > 100) Value = Value.Substring(0, 100);
-                    Output += "<td>" + Value + "</td></tr>";
+                    Output += "<td>" + HttpUtility.HtmlEncode(Value) + "</td></tr>";
                 }
                 Output += "</table>";
 
