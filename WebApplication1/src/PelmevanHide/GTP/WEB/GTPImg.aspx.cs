@@ -74,7 +74,7 @@ namespace PelmevanHide.GTP.WEB
                         using (Graphics g = Graphics.FromImage(img))
                         using (System.Drawing.Font font = new System.Drawing.Font("Ariel", 8))
                         using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.Black))
-                            g.DrawString("Cache miss: " + FileName, font, brush, System.Drawing.Rectangle.FromLTRB(0, 0, 300, 50), new StringFormat()); ;
+                            g.DrawString("Cache miss: " + FileName, font, brush, System.Drawing.Rectangle.FromLTRB(0, 0, 300, 50), new StringFormat());
                         Response.ContentType = "image/png";
                         MemoryStream imageCopy = new System.IO.MemoryStream();
                         img.Save(imageCopy, System.Drawing.Imaging.ImageFormat.Png);
